@@ -15,6 +15,7 @@ public class BarricadeController : MonoBehaviour
     {
         game = GameController.Instance;
         Strength = game.barricadeStrength;
+        barricadeDTO.strength = Strength;
     }
 
     /// <summary>

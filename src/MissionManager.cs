@@ -455,8 +455,8 @@ public class MissionManager
 
 							p.originalIndex = indexesToTake[i];
 
-							float lat = gridLatLong[p.originalIndex / gp, p.originalIndex % gp].latitude;
-							float lon = gridLatLong[p.originalIndex / gp, p.originalIndex % gp].longitude;
+							float lat = gridLatLong[p.originalIndex % gp, p.originalIndex / gp].latitude;
+							float lon = gridLatLong[p.originalIndex % gp, p.originalIndex / gp].longitude;
 
 							p.location = new LatLongDTO(lat, lon);
 
@@ -1270,6 +1270,6 @@ public class MissionManager
 
 	public LatLongDTO GetLatLong(float x, float z)
 	{
-		return new LatLongDTO(originLatitude + x / longitudeMeters * latitudeScale, originLongitude + z / longitudeMeters);
+		return new LatLongDTO(originLatitude + x / longitudeMeters, originLongitude + z / longitudeMeters / latitudeScale);
 	}
 }
