@@ -191,7 +191,8 @@ public static class Scene
         z.AddComponent<BoxCollider>().size = new Vector3(0.8f, 2, 0.8f);
         RuntimeAnimatorController controller = new RuntimeAnimatorController();
         controller.animationClips = zombieClips.Select(spec => spec.Split(':')).Select(p => new AnimationClip {
-            name = p[0], length = float.Parse(p[1]), averageSpeed = new Vector3(0, 0, float.Parse(p[2])) }).ToArray();
+            name = p[0], length = float.Parse(p[1]), averageSpeed = new Vector3(0, 0, float.Parse(p[2])),
+            isLooping = p[0].Contains("Loop") || p[0].Contains("Chase") || p[0].Contains("Idle") }).ToArray();
         z.AddComponent<Animator>().runtimeAnimatorController = controller;
         z.AddComponent<ZombieController>();
         return z;

@@ -276,16 +276,13 @@ public class GameController : MonoBehaviour {
 
     /// <summary>
     /// Shows the first objective; in map mode the player goes out on the map, otherwise the
-    /// mission is played in the safe house from the camera view.
+    /// player is in the safe house: entering it completes the mission or asks to defend it.
     /// </summary>
     public void StartMission() {
         Mm.StartMission();
         SetState(isMapMode ? States.Playing : States.InSafeHouse);
-        GameMessage("Objective", false, enterSafeHouse, 0f, string.Empty, Mm.GetNextObjective().Description);
+        GameMessage("Objective", false, null, 0f, string.Empty, Mm.GetNextObjective().Description);
         GotoScreen(isMapMode ? "Map" : "Camera");
-    }
-
-    private void enterSafeHouse(string s) {
         if (!isMapMode && Mm.EnterAnySafehouse()) {
             GameMessage("ZombiesPrepare", false, NextWave, 0f);
         }
