@@ -52,19 +52,27 @@ public static class Scene
         game.ZombiePrefab = zombie();
 
         List<GameObject> screens = new List<GameObject>();
-        screens.Add(screen("Intro", "Zombies are near. Loading...").AddOwn<IntroController>());
+        screens.Add(screen("Intro", "Zombies are near. Loading..."));
+        screens[0].AddComponent<IntroController>();
         screens.Add(mainMenu());
-        screens.Add(screen("Help", "Walk to the items on the map, fight the zombies and return to your safe house.").AddOwn<HelpController>(
-            out HelpController help).With(s => button(s, "Back", help.HelpButtonPressed)));
-        screens.Add(screen("Settings", "Settings").With(s => button(s, "Back", () => game.GotoPreviousScreen())));
-        screens.Add(screen("Debug", "Debug").With(s => button(s, "Back", () => game.GotoPreviousScreen())));
+        GameObject helpScreen = screen("Help", "Walk to the items on the map, fight the zombies and return to your safe house.");
+        button(helpScreen, "Back", helpScreen.AddComponent<HelpController>().HelpButtonPressed);
+        screens.Add(helpScreen);
+        foreach (string name in new[] { "Settings", "Debug" })
+        {
+            screens.Add(screen(name, name));
+            button(screens.Last(), "Back", () => game.GotoPreviousScreen());
+        }
         screens.Add(getCoins());
         screens.Add(equipment());
         screens.Add(missionMenu(game));
         screens.Add(missionData());
         screens.Add(gameMenu());
-        screens.Add(screen("Map", "Map").With(s => button(s, "Menu", () => game.GotoScreen("GameMenu"))));
-        screens.Add(screen("SafeHouse", "Safe house").With(s => button(s, "Menu", () => game.GotoScreen("GameMenu"))));
+        foreach (string name in new[] { "Map", "SafeHouse" })
+        {
+            screens.Add(screen(name, name));
+            button(screens.Last(), "Menu", () => game.GotoScreen("GameMenu"));
+        }
         screens.Add(camera(game));
         screens[0].SetActive(true);
         game.Screens = screens.ToArray();
@@ -106,8 +114,8 @@ public static class Scene
         c.CoinsText = text(s, "Coins", string.Empty);
         c.InventoryContent = panel(s, "InventoryContent");
         GameObject itemRow = row("ItemRow", "Item", "Price");
-        new GameObject("RawImage").With(image => image.transform.SetParent(itemRow.transform.Find("Panel"), false)).AddComponent<RawImage>();
-        new GameObject("CheckImage").With(check => check.transform.SetParent(itemRow.transform, false)).SetActive(false);
+        child(itemRow.transform.Find("Panel").gameObject, "RawImage").AddComponent<RawImage>();
+        child(itemRow, "CheckImage").SetActive(false);
         c.ItemRowPrefab = itemRow;
         button(s, "Done", c.DoneButtonPressed);
         button(s, "Get coins", c.GetCoinsButtonPressed);
@@ -145,7 +153,7 @@ public static class Scene
         button(s, "Settings", c.SettingButtonPressed);
         button(s, "Quit mission", c.QuitMissionButtonPressed);
         GameObject cheat = button(s, "Cheat", c.CheatButtonPressed);
-        c.CheckImage = new GameObject("CheckImage").With(check => check.transform.SetParent(cheat.transform, false));
+        c.CheckImage = child(cheat, "CheckImage");
         c.CheckImage.AddComponent<Image>();
         button(s, "Free coins", c.FreeCoinsButtonPressed);
         button(s, "X", c.XButtonPressed);
@@ -278,23 +286,5 @@ public static class Scene
         text(p, "Text0", first);
         text(r, "Text1", second);
         return r;
-    }
-
-    static GameObject AddOwn<T>(this GameObject o) where T : Component
-    {
-        o.AddComponent<T>();
-        return o;
-    }
-
-    static GameObject AddOwn<T>(this GameObject o, out T component) where T : Component
-    {
-        component = o.AddComponent<T>();
-        return o;
-    }
-
-    static GameObject With(this GameObject o, Action<GameObject> action)
-    {
-        action(o);
-        return o;
     }
 }

@@ -44,6 +44,7 @@ public class GameController : MonoBehaviour {
     public bool isCheatMode;
     public bool hasWalkieTalkie;
     public bool isCivilianDead;
+    [NonSerialized]
     public ActionItemDTO CiviliansItem;
     public CameraModes CurrentCameraMode;
     public States CurrentState { get; private set; }
