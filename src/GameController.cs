@@ -100,6 +100,9 @@ public class GameController : MonoBehaviour {
             Score = (int)Mm.completeMissionDTO.scoreTotal;
         }
 
+        if (waveEndKills >= 0 && !Mm.IsMissionPlaying()) {
+            endWave();
+        }
         if (waveEndKills >= 0 && Mm.zombiesKilled >= waveEndKills) {
             endWave();
             if (Mm.CompleteSafeHouseAttackWave()) {
