@@ -18,7 +18,10 @@ public sealed class AudioClip : Object {
 
 public class AudioSource : Behaviour {
     public AudioClip clip;
-    public float volume = 1, spatialBlend;
+    public float spatialBlend;
+    float vol = 1;
+    /// <summary>Clamped to 0..1, as the engine's.</summary>
+    public float volume { get => vol; set => vol = Mathf.Clamp01(value); }
     public bool playOnAwake = true, loop;
     [NonSerialized] bool playing, paused;
     [NonSerialized] double start, pausedAt, oneShotEnd;
