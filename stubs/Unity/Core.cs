@@ -27,9 +27,7 @@ public class Object {
     public static bool operator !=(Object a, Object b) => !(a == b);
     public static implicit operator bool(Object o) => o is not null && !o.destroyed;
 
-    public static T Instantiate<T>(T original) where T : Object => (T)Clone.Copy(original, null, false, default, default);
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone.Copy(original, null, true, position, rotation);
-    public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone.Copy(original, parent, false, default, default);
+    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone.Copy(original, position, rotation);
     public static void Destroy(Object obj, float t = 0) { if (obj is not null) Engine.doomed.Add((obj, Engine.now + t)); }
     /// <summary>Components of active objects.</summary>
     public static T[] FindObjectsOfType<T>() where T : Object => Engine.components.Where(c => c.gameObject.activeInHierarchy).OfType<T>().ToArray();
@@ -39,8 +37,6 @@ public sealed class GameObject : Object {
     internal readonly List<Component> comps = new();
     bool active = true;
     public Transform transform { get; internal set; }
-    public GameObject gameObject => this;
-    public GameObject() : this("New Game Object") { }
     public GameObject(string name) {
         this.name = name;
         transform = new Transform();
@@ -133,9 +129,7 @@ public class Transform : Component, IEnumerable {
         set => localRotation = parentT is null ? value : Quaternion.Inverse(parentT.rotation) * value;
     }
     public Vector3 forward => rotation * Vector3.forward;
-    public Vector3 right => rotation * Vector3.right;
-    public Transform parent { get => parentT; set => SetParent(value, true); }
-    public void SetParent(Transform p) => SetParent(p, true);
+    public Transform parent => parentT;
     public void SetParent(Transform p, bool worldPositionStays) {
         Vector3 pos = position; Quaternion rot = rotation;
         parentT?.children.Remove(this);
@@ -161,11 +155,6 @@ public class Transform : Component, IEnumerable {
 
 public class RectTransform : Transform {
     public Vector2 sizeDelta { get; set; }
-    // The anchors are not modelled: the anchored position is the local x and y.
-    public Vector2 anchoredPosition {
-        get => new Vector2(localPosition.x, localPosition.y);
-        set => localPosition = new Vector3(value.x, value.y, localPosition.z);
-    }
 }
 
 public class Behaviour : Component {
@@ -185,10 +174,7 @@ public class Behaviour : Component {
 
 public class MonoBehaviour : Behaviour {
     public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartRoutine(this, routine);
-    public void StopAllCoroutines() => Engine.StopRoutines(this);
     public void Invoke(string methodName, float time) => Engine.timers.Add(new Engine.Timer { owner = this, method = methodName, due = Engine.now + time });
-    public void CancelInvoke() => Engine.timers.RemoveAll(t => t.owner == (object)this);
-    public bool IsInvoking() => Engine.timers.Any(t => t.owner == (object)this);
 }
 
 public class YieldInstruction { }
@@ -239,7 +225,7 @@ static class Clone {
             if (f.GetValue(o) == null && IsDataClass(f.FieldType)) { var v = New(f.FieldType); Fill(v, depth + 1); f.SetValue(o, v); }
     }
 
-    internal static Object Copy(Object original, Transform parent, bool posed, Vector3 pos, Quaternion rot) {
+    internal static Object Copy(Object original, Vector3 pos, Quaternion rot) {
         var src = original as GameObject ?? (original as Component)?.gameObject;
         var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
         var copy = CopyTree(src, map);
@@ -249,9 +235,7 @@ static class Clone {
                     if (TryCopy(f.GetValue(from), map, from.GetType().Assembly == self || f.DeclaringType.Assembly == self, 0, out var v)) f.SetValue(kv.Value, v);
         copy.name = src.name + "(Clone)";
         var t = copy.transform;
-        if (parent is not null) { t.parentT = parent; parent.children.Add(t); }
-        else if (posed) { t.localPosition = pos; t.localRotation = rot; }
-        else { t.localPosition = src.transform.position; t.localRotation = src.transform.rotation; }
+        t.localPosition = pos; t.localRotation = rot;
         copy.RefreshTree();
         return original is GameObject ? copy : (Object)map[original];
     }

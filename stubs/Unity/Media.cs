@@ -97,7 +97,7 @@ public class Animator : Behaviour {
 public class Rigidbody : Component {
     public Vector3 velocity;
     public float mass = 1;
-    public bool useGravity = true, isKinematic;
+    public bool isKinematic;
     [NonSerialized] internal Vector3 force;
     public void AddRelativeForce(Vector3 f) => force += transform.rotation * f;
     public void AddRelativeForce(float x, float y, float z) => AddRelativeForce(new Vector3(x, y, z));
@@ -120,22 +120,13 @@ public class BoxCollider : Collider {
         return new Vector3(Math.Abs(ax.x) + Math.Abs(ay.x) + Math.Abs(az.x), Math.Abs(ax.y) + Math.Abs(ay.y) + Math.Abs(az.y), Math.Abs(ax.z) + Math.Abs(ay.z) + Math.Abs(az.z));
     }
 }
-public class SphereCollider : Collider {
-    public float radius = 0.5f;
-    internal override Vector3 Extents() => Vector3.one * radius;
-}
 
 public class Collision {
-    internal Collision(Collider other) { collider = other; }
-    public Collider collider { get; }
-    public GameObject gameObject => collider.gameObject;
+    internal Collision(Collider other) { }
 }
 
 public struct RaycastHit {
     public Collider collider { get; internal set; }
-    public Vector3 point { get; internal set; }
-    public float distance { get; internal set; }
-    public Transform transform => collider?.transform;
 }
 
 public static class Physics {
@@ -158,7 +149,7 @@ public static class Physics {
                 tmin = Math.Max(tmin, Math.Min(t1, t2)); tmax = Math.Min(tmax, Math.Max(t1, t2));
             }
             bool inside = origin.x > lo.x && origin.x < hi.x && origin.y > lo.y && origin.y < hi.y && origin.z > lo.z && origin.z < hi.z;
-            if (tmin <= tmax && tmin <= best && !inside) { best = tmin; hitInfo = new RaycastHit { collider = c, distance = tmin, point = origin + d * tmin }; }
+            if (tmin <= tmax && tmin <= best && !inside) { best = tmin; hitInfo = new RaycastHit { collider = c }; }
         }
         return hitInfo.collider != null;
     }
@@ -198,7 +189,6 @@ public static class Physics {
 public class Camera : Behaviour {
     public float fieldOfView = 60;
     public RenderTexture targetTexture;
-    public static Camera main => Engine.components.OfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled);
     /// <summary>The camera being drawn; after the frame's drawing, the last one drawn (null with none).</summary>
     public static Camera current { get; internal set; }
     internal static void Render() {
@@ -222,8 +212,7 @@ public sealed class RenderTexture : Texture {
 }
 public sealed class Texture2D : Texture {
     public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-    public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { this.width = width; this.height = height; format = textureFormat; }
-    public TextureFormat format { get; }
+    public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { this.width = width; this.height = height; }
     internal static Texture2D FromPng(string file) {
         var head = new byte[24];
         using (var f = File.OpenRead(file)) f.ReadExactly(head, 0, Math.Min(24, (int)f.Length));
@@ -232,7 +221,6 @@ public sealed class Texture2D : Texture {
     }
     /// <summary>The stand-in draws nothing: the pixels stay blank.</summary>
     public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true) { }
-    public void Apply() { }
     /// <summary>A real PNG (8-bit RGBA) of the texture's blank, transparent pixels.</summary>
     public byte[] EncodeToPNG() {
         var raw = new byte[(width * 4 + 1) * height];

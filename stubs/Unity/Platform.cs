@@ -82,15 +82,12 @@ public static class Resources {
 }
 }
 
+// The game's using directives name these two namespaces, so each keeps one type.
 namespace UnityEngine.SceneManagement {
-public struct Scene { public string name => "Game"; }
-public static class SceneManager { public static Scene GetActiveScene() => new(); }
+public static class SceneManager { }
 }
 
 namespace UnityEngine.Serialization {
 [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-public sealed class FormerlySerializedAsAttribute : Attribute {
-    public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
-    public string oldName { get; }
-}
+public sealed class FormerlySerializedAsAttribute : Attribute { }
 }

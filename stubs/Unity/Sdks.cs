@@ -35,9 +35,7 @@ public interface IStoreListener {
 }
 public interface IStoreController {
     ProductCollection products { get; }
-    void InitiatePurchase(Product product);
     void InitiatePurchase(string productId);
-    void ConfirmPendingPurchase(Product product);
 }
 
 public sealed class StandardPurchasingModule : IPurchasingModule { public static StandardPurchasingModule Instance() => new(); }
@@ -47,11 +45,10 @@ public sealed class ConfigurationBuilder {
     public ConfigurationBuilder AddProduct(string id, ProductType type) { definitions.Add(new ProductDefinition(id, type)); return this; }
 }
 public sealed class ProductDefinition {
-    public ProductDefinition(string id, ProductType type) { this.id = storeSpecificId = id; this.type = type; }
-    public readonly string id, storeSpecificId;
-    public readonly ProductType type;
+    public ProductDefinition(string id, ProductType type) { this.id = id; }
+    public readonly string id;
 }
-public sealed class ProductMetadata { public string localizedTitle, localizedPriceString, localizedDescription; }
+public sealed class ProductMetadata { public string localizedTitle, localizedPriceString; }
 public sealed class Product {
     internal Product(ProductDefinition definition, ProductMetadata metadata, bool available) { this.definition = definition; this.metadata = metadata; availableToPurchase = available; }
     public readonly ProductDefinition definition;
@@ -59,7 +56,6 @@ public sealed class Product {
     public readonly bool availableToPurchase;
     public string receipt { get; internal set; }
     public string transactionID { get; internal set; }
-    public bool hasReceipt => !string.IsNullOrEmpty(receipt);
 }
 public sealed class ProductCollection {
     internal ProductCollection(Product[] all) { this.all = all; }
@@ -97,7 +93,7 @@ public static class StandInStore {
         using var doc = JsonDocument.Parse(File.ReadAllText(file));
         foreach (var p in doc.RootElement.GetProperty("products").EnumerateArray()) {
             string title = p.GetProperty("title").GetString();
-            result[p.GetProperty("id").GetString()] = new ProductMetadata { localizedTitle = title, localizedDescription = title, localizedPriceString = p.GetProperty("price").GetString() };
+            result[p.GetProperty("id").GetString()] = new ProductMetadata { localizedTitle = title, localizedPriceString = p.GetProperty("price").GetString() };
         }
         return result;
     }
@@ -120,7 +116,6 @@ public static class StandInStore {
                 + "\",\"Payload\":\"{\\\"productId\\\":\\\"" + product.definition.id + "\\\"}\"}";
             listener.ProcessPurchase(new PurchaseEventArgs(product));
         });
-        public void ConfirmPendingPurchase(Product product) { }
     }
 }
 }
@@ -135,7 +130,7 @@ public interface IResult {
     string RawResult { get; }
     bool Cancelled { get; }
 }
-public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
+public interface ILoginResult : IResult { }
 
 public class AccessToken {
     internal AccessToken(string tokenString, string userId) { TokenString = tokenString; UserId = userId; }
@@ -147,7 +142,7 @@ public class AccessToken {
 
 /// <summary>The sign-in stand-in: the login dialog signs in STANDIN_FACEBOOK_USER (Cancelled when empty); the token is kept in a file until LogOut.</summary>
 public static class FB {
-    sealed record LoginResult(string Error, string RawResult, bool Cancelled, AccessToken AccessToken) : ILoginResult;
+    sealed record LoginResult(string Error, string RawResult, bool Cancelled) : ILoginResult;
     static string TokenFile => Path.Combine(Path.GetTempPath(), "standin-facebook-token.txt");
     public static bool IsInitialized { get; private set; }
     public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
@@ -165,12 +160,12 @@ public static class FB {
         string user = Environment.GetEnvironmentVariable("STANDIN_FACEBOOK_USER");
         LoginResult result;
         if (string.IsNullOrEmpty(user)) {
-            result = new LoginResult(null, "{\"cancelled\":true}", true, null);
+            result = new LoginResult(null, "{\"cancelled\":true}", true);
         } else {
             var token = AccessToken.CurrentAccessToken = new AccessToken(Guid.NewGuid().ToString("N"), user);
             File.WriteAllLines(TokenFile, new[] { user, token.TokenString });
             result = new LoginResult(null, JsonSerializer.Serialize(new Dictionary<string, string> {
-                ["user_id"] = user, ["access_token"] = token.TokenString, ["granted_permissions"] = string.Join(",", permissions ?? Array.Empty<string>()) }), false, token);
+                ["user_id"] = user, ["access_token"] = token.TokenString, ["granted_permissions"] = string.Join(",", permissions ?? Array.Empty<string>()) }), false);
         }
         callback?.Invoke(result);
     }
@@ -202,24 +197,9 @@ public static class SensorHelper {
     public static Quaternion MagneticField() => Quaternion.Euler(0, Input.compass.magneticHeading, 0);
 }
 
-/// <summary>The mean of the last bufferSize values pushed.</summary>
 public class FloatFilter {
-    protected readonly List<float> values = new();
-    readonly int size;
-    public FloatFilter(int bufferSize) { size = Math.Max(1, bufferSize); }
-    public float Value { get; private set; }
-    public float Push(float value) {
-        values.Add(value);
-        if (values.Count > size) values.RemoveAt(0);
-        return Value = Mean();
-    }
-    protected virtual float Mean() => values.Average();
+    public FloatFilter(int bufferSize) { }
 }
-/// <summary>The circular mean of angles in degrees, 0..360.</summary>
 public class AngleFilter : FloatFilter {
     public AngleFilter(int bufferSize) : base(bufferSize) { }
-    protected override float Mean() {
-        double s = values.Sum(a => Math.Sin(a * Math.PI / 180)), c = values.Sum(a => Math.Cos(a * Math.PI / 180));
-        return Mathf.Repeat((float)(Math.Atan2(s, c) * 180 / Math.PI), 360);
-    }
 }

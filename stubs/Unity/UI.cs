@@ -11,7 +11,6 @@ public class CanvasGroup : Behaviour {
     float a = 1;
     public float alpha { get => a; set => a = Mathf.Clamp01(value); }
     public bool interactable = true;
-    public bool blocksRaycasts = true;
 }
 }
 
@@ -20,25 +19,17 @@ public delegate void UnityAction();
 public delegate void UnityAction<T0>(T0 arg0);
 
 [Serializable]
-public abstract class UnityEventBase { public abstract void RemoveAllListeners(); }
+public abstract class UnityEventBase { }
 
 [Serializable]
 public class UnityEvent : UnityEventBase {
     readonly List<UnityAction> calls = new();
     public void AddListener(UnityAction call) => calls.Add(call);
-    public void RemoveListener(UnityAction call) => calls.Remove(call);
-    public override void RemoveAllListeners() => calls.Clear();
     public void Invoke() { foreach (var c in calls.ToArray()) c(); }
 }
 
 [Serializable]
-public class UnityEvent<T0> : UnityEventBase {
-    readonly List<UnityAction<T0>> calls = new();
-    public void AddListener(UnityAction<T0> call) => calls.Add(call);
-    public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
-    public override void RemoveAllListeners() => calls.Clear();
-    public void Invoke(T0 arg0) { foreach (var c in calls.ToArray()) c(arg0); }
-}
+public class UnityEvent<T0> : UnityEventBase { }
 }
 
 namespace UnityEngine.EventSystems {
@@ -52,8 +43,6 @@ public class EventSystem : MonoBehaviour { }
 public class BaseEventData { public BaseEventData(EventSystem eventSystem) { } }
 public class PointerEventData : BaseEventData {
     public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-    public Vector2 position { get; set; }
-    public Vector2 delta { get; set; }
 }
 
 public static class ExecuteEvents {
@@ -77,12 +66,11 @@ public static class ExecuteEvents {
 namespace UnityEngine.UI {
 public class Graphic : MonoBehaviour {
     Material mat;
-    public virtual Material material { get => mat ??= new Material(Shader.Find("UI/Default")); set => mat = value; }
+    public virtual Material material { get => mat ??= new Material(Shader.Find("UI/Default")); }
 }
 public class MaskableGraphic : Graphic { }
 public class Text : MaskableGraphic {
     public string text = "";
-    public int fontSize = 14;
 }
 public class Image : MaskableGraphic { }
 public class RawImage : MaskableGraphic { public Texture texture; }

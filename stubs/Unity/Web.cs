@@ -49,7 +49,7 @@ public class DownloadHandler : IDisposable {
 public sealed class DownloadHandlerBuffer : DownloadHandler { }
 public class UploadHandler : IDisposable {
     internal byte[] bytes;
-    public string contentType { get; set; } = "application/octet-stream";
+    public string contentType { get; } = "application/octet-stream";
     public void Dispose() { }
 }
 public sealed class UploadHandlerRaw : UploadHandler { public UploadHandlerRaw(byte[] data) { bytes = data; } }
@@ -67,8 +67,6 @@ public class UnityWebRequest : IDisposable {
     readonly Dictionary<string, string> headers = new(StringComparer.OrdinalIgnoreCase);
     Task<(long code, string reason, Version version, byte[] body, string failure)> task;
 
-    public UnityWebRequest() { }
-    public UnityWebRequest(string url) { this.url = url; }
     public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
     public static UnityWebRequest Get(string uri) => new(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
     public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
@@ -79,7 +77,6 @@ public class UnityWebRequest : IDisposable {
     public int timeout { get; set; }
     public UploadHandler uploadHandler { get; set; }
     public DownloadHandler downloadHandler { get; set; }
-    public long responseCode { get; private set; }
     public string error { get; private set; }
     public Result result { get; private set; }
     public bool isNetworkError => result == Result.ConnectionError;
@@ -128,7 +125,6 @@ public class UnityWebRequest : IDisposable {
     internal void Finish() {
         if (task == null || result != Result.InProgress) return;
         var r = task.GetAwaiter().GetResult();
-        responseCode = r.code;
         if (downloadHandler != null) downloadHandler.bytes = r.body;
         if (r.failure != null) { result = Result.ConnectionError; error = r.failure; }
         else if (r.code >= 400) { result = Result.ProtocolError; error = "HTTP/" + r.version.Major + "." + r.version.Minor + " " + r.code + " " + r.reason; }
