@@ -39,8 +39,8 @@ public static class GameServerApp
     public static WebApplication Build(string[] args)
     {
         int port = 5080, minVersion = 0;
-        long startZcash = 500;
-        string updateId = "com.example.zombies";
+        const long startZcash = 500;
+        const string updateId = "com.example.zombies";
         var debugDevices = new HashSet<string>();
         for (int i = 0; i < args.Length; i++)
         {
@@ -49,9 +49,7 @@ public static class GameServerApp
             {
                 case "--port": port = int.Parse(v, Inv); break;
                 case "--min-client-version": minVersion = int.Parse(v, Inv); break;
-                case "--update-client-id": updateId = v; break;
                 case "--debug-devices": debugDevices.UnionWith(v.Split(',', StringSplitOptions.RemoveEmptyEntries)); break;
-                case "--start-zcash": startZcash = long.Parse(v, Inv); break;
                 default: throw new ArgumentException("unknown option " + args[i - 1]);
             }
         }
