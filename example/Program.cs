@@ -34,6 +34,7 @@ public static class Program
                 if (words[0] == "quit") break;
                 if (words[0] == "wait") waitUntil = now + float.Parse(words[1]);
                 else if (words[0] == "show") Console.WriteLine(Commands.Show());
+                else if (words[0] == "look") Console.WriteLine(Commands.Look(words[1]));
                 else if (words[0] != string.Empty) Commands.Run(command.Trim());
             }
             Engine.Step((float)Math.Min(now - last, 0.1));
@@ -70,6 +71,9 @@ public static class Commands
             case "key":
                 Engine.PressKey(Enum.Parse<KeyCode>(words[1]));
                 return;
+            case "compass":
+                Engine.CompassHeading = float.Parse(words[1]);
+                return;
         }
         GameObject target = GameObject.Find(words[0]);
         if (target == null)
@@ -102,6 +106,19 @@ public static class Commands
         return "screen: " + screen + "\nmessages: " + string.Join(", ", open) + "\ncoins: " + game.GameCoins
             + " score: " + game.Score + " health: " + game.HealthPercent + " energy: " + game.EnergyPercent
             + "\n" + string.Join("\n", texts);
+    }
+
+    /// <summary>
+    /// An object's position and heading, whether it is active, and the clip its Animator plays.
+    /// </summary>
+    public static string Look(string name)
+    {
+        GameObject o = GameObject.Find(name) ?? Resources.FindObjectsOfTypeAll<GameObject>().FirstOrDefault(g => g.name == name);
+        if (o == null) return name + ": gone";
+        Animator animator = o.GetComponent<Animator>();
+        AnimatorClipInfo[] clips = animator == null ? new AnimatorClipInfo[0] : animator.GetCurrentAnimatorClipInfo(0);
+        return name + ": position " + o.transform.position + " heading " + o.transform.rotation.eulerAngles.y.ToString("F1")
+            + (o.activeInHierarchy ? " active" : " inactive") + (clips.Length > 0 ? " clip " + clips[0].clip.name : string.Empty);
     }
 
     static void pointer(string name, float dx)

@@ -72,6 +72,7 @@ public static class Scene
         {
             screens.Add(screen(name, name));
             button(screens.Last(), "Menu", () => game.GotoScreen("GameMenu"));
+            if (name == "Map") child(screens.Last(), "Compass").AddComponent<CompasRotate>();
         }
         screens.Add(camera(game));
         screens[0].SetActive(true);
@@ -162,13 +163,15 @@ public static class Scene
 
     /// <summary>
     /// The player stands at the origin looking along +z; barricades stand 5 m out, below the line
-    /// of fire, so shots pass over them.
+    /// of fire, so shots pass over them. The other parts stand outside the bearings where the
+    /// waves walk in (-30 to 30); the rocket flies away behind the player.
     /// </summary>
     static GameObject camera(GameController game)
     {
         GameObject s = screen("Camera", string.Empty);
         CameraController c = s.AddComponent<CameraController>();
         GameObject holder = child(s, "ItemHolder");
+        holder.AddComponent<DroidOrientation>();
         GameObject mainCamera = child(holder, "Main Camera");
         c.ViewCamera = mainCamera.AddComponent<Camera>();
         c.ViewCamera.targetTexture = new RenderTexture(64, 64, 24);
@@ -188,8 +191,34 @@ public static class Scene
             box.isTrigger = true;
             barricade.AddComponent<BarricadeController>();
         }
+        GameObject food = part(s, "Food", 60);
+        food.AddComponent<BoxCollider>();
+        // The billboard updates first, so the food's spin adds to the turn it sets.
+        food.AddComponent<Billboard>();
+        food.AddComponent<FoodController>();
+        GameObject civilian = part(s, "Civilian", -60);
+        civilian.AddComponent<BoxCollider>();
+        civilian.AddComponent<Animator>().runtimeAnimatorController = game.ZombiePrefab.GetComponent<Animator>().runtimeAnimatorController;
+        civilian.AddComponent<CivilianController>();
+        GameObject explosion = child(prefabs, "Explosion");
+        part(s, "RemoteBomb", 120).AddComponent<remotebomb>().explosion = explosion.transform;
+        GameObject rocket = part(s, "Rocket", 180);
+        rocket.AddComponent<Rigidbody>();
+        rocket.AddComponent<BoxCollider>();
+        rocket.AddComponent<rocket>().explosion = explosion;
         button(s, "Menu", () => game.GotoScreen("GameMenu"));
         return s;
+    }
+
+    /// <summary>
+    /// A part of the camera view 4 m out at that bearing, facing away from the player.
+    /// </summary>
+    static GameObject part(GameObject parent, string name, float bearing)
+    {
+        GameObject o = child(parent, name);
+        o.transform.rotation = Quaternion.Euler(0, bearing, 0);
+        o.transform.position = o.transform.rotation * new Vector3(0, 0, 4);
+        return o;
     }
 
     static GameObject zombie()
@@ -214,6 +243,10 @@ public static class Scene
     {
         GameObject root = new GameObject("GameMessage");
         GameMessageController c = root.AddComponent<GameMessageController>();
+        // Behind the canvas, not in it: every child of the canvas counts as a message panel.
+        GameObject blur = child(root, "Blur");
+        blur.AddComponent<Image>();
+        blur.AddComponent<BlurShader>();
         GameObject canvas = child(root, "Canvas");
         canvas.AddComponent<Canvas>();
         foreach (string spec in messages)

@@ -153,4 +153,35 @@ public class ScenePartsTests
         Engine.Run(0.8f);
         Assert.Equal(1, anim.transform.position.z, 2);
     }
+
+    [Fact]
+    public void TheStartsScenePartsRunOnTheirScreens()
+    {
+        GameController game = ZombieTests.CameraView();
+        Commands.Run("compass 90");
+        Engine.Run(1);
+        Assert.Equal("ItemHolder: position (0.00, 0.00, 0.00) heading 90.0 active", Commands.Look("ItemHolder"));
+        Assert.EndsWith("inactive", Commands.Look("Compass"));
+        Commands.Run("drag CameraButton -150");
+        Commands.Run("tap CameraButton");
+        Transform food = GameObject.Find("Food").transform;
+        Engine.Run(0.2f);
+        float heading = Heading(food);
+        Engine.Run(0.1f);
+        Assert.InRange(Heading(food) - heading, 2, 3);
+        Commands.Run("drag CameraButton -600");
+        Commands.Run("tap CameraButton");
+        Commands.Run("RemoteBomb detonate");
+        Engine.Run(1);
+        Assert.EndsWith("active clip Zombie_Death_Back_Mid_1", Commands.Look("Civilian"));
+        Assert.Equal("RemoteBomb: gone", Commands.Look("RemoteBomb"));
+        Assert.StartsWith("Explosion(Clone): position (3.46, 0.00, -2.00)", Commands.Look("Explosion(Clone)"));
+        Assert.Equal("Hidden/NewImageEffectShader", GameObject.Find("Blur").GetComponent<Image>().material.shader.name);
+        Assert.EndsWith("heading 180.0 active", Commands.Look("Rocket"));
+        Engine.Run(3);
+        Assert.Equal("Rocket: gone", Commands.Look("Rocket"));
+        game.GotoScreen("Map");
+        Engine.Run(2);
+        Assert.Equal(90, Heading(GameObject.Find("Compass").transform), 1);
+    }
 }

@@ -73,6 +73,7 @@ public class Animator : Behaviour {
         current = clip;
         time = normalizedTime * clip.length;
     }
+    public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => current == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = current } };
 
     internal static void Tick(float dt) {
         foreach (var a in Engine.components.OfType<Animator>().ToList()) if (a.isActiveAndEnabled && a.current != null) a.Advance(dt * a.speed);
@@ -92,6 +93,10 @@ public class Animator : Behaviour {
     void Fire(AnimationEvent e) {
         if (!Engine.SendToObject(gameObject, e.functionName, e)) Debug.LogError("AnimationEvent '" + e.functionName + "' has no receiver!");
     }
+}
+
+public struct AnimatorClipInfo {
+    public AnimationClip clip { get; internal set; }
 }
 
 public class Rigidbody : Component {

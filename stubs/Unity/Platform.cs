@@ -79,6 +79,8 @@ public static class Resources {
         return Directory.GetFiles(dir, "*.png", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal)
             .Select(f => (T)(Object)Texture2D.FromPng(f)).ToArray();
     }
+    /// <summary>Every object, inactive ones too.</summary>
+    public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.objects.Cast<Object>().Concat(Engine.components).OfType<T>().ToArray();
 }
 }
 
