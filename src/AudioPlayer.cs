@@ -116,7 +116,9 @@ public class AudioPlayer : MonoBehaviour
             musicSource.Play();
 
             whenDoneCurrent = whenDone;
-            // Each track chains to the next through done after the clip's length in seconds.
+            // Each track chains to the next through done after the clip's length in seconds; the
+            // done of a track that was still playing is dropped.
+            CancelInvoke("done");
             Invoke("done", clip.length);
         }
         catch (Exception e)
@@ -129,6 +131,8 @@ public class AudioPlayer : MonoBehaviour
     {
         if(musicSource.isPlaying)
         {
+            // No next track while stopped or paused; ResumeMusic schedules done again.
+            CancelInvoke("done");
             if (fadeOutSeconds > 0)
             {
                 try
@@ -189,6 +193,9 @@ public class AudioPlayer : MonoBehaviour
                 }
             }
 
+            // The track goes on where it was, so done comes when its rest has played.
+            CancelInvoke("done");
+            Invoke("done", musicSource.clip.length - musicSource.time);
             return true;
         }
 

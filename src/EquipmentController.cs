@@ -46,6 +46,18 @@ public class EquipmentController : MonoBehaviour {
 				// provisional purchase were kept.
 				tempEnergy = saveEnergy;
 				tempHealth = saveHealth;
+
+				// Food and Medic still bought from an earlier visit get back the boost that
+				// OnDisable took, so Done and a refund start from it.
+				for (int i = 0; i < game.Equipment.Length; i++) {
+						if (game.EquipmentPurchased[i] && game.Equipment[i].Type == "Food") {
+								tempEnergy += game.Equipment[i].Count;
+						} else if (game.EquipmentPurchased[i] && game.Equipment[i].Type == "Medic") {
+								tempHealth += game.Equipment[i].Count;
+						}
+				}
+				setEnergy(tempEnergy);
+				setHealth(tempHealth);
 		}
 
 		/// <summary>

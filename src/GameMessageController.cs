@@ -156,6 +156,8 @@ public class GameMessageController : MonoBehaviour {
     /// runs only after the fade ends.
     /// </summary>
     public void CloseGameMessage(string action) {
+        // A pending close button or timeout belongs to the messages closed here.
+        CancelInvoke();
         game.PlaySound("Pop3");
         Canvas canvas = GetComponentInChildren<Canvas>();
         for (int i = 0; i < canvas.transform.childCount; i++) {

@@ -855,6 +855,7 @@ public class MissionManager
 		if(loadedMission.RandomFights == null)
 		{
 			this.selectedRandomFightIndex = -1;
+			return;
 		}
 
 		if(loadedMission.RandomFights.Length == 0)

@@ -317,6 +317,8 @@ public class ZombieController : MonoBehaviour, IHitReceiver
         string anim = walkAnims[UnityEngine.Random.Range(0, walkAnims.Length)];
         GetComponent<Animator>().Play(anim, -1, UnityEngine.Random.Range(0, 0.9f));
         currentState = States.Walk;
+        // The walk clips do not drift, so an offset left by a run clip is dropped.
+        headingCorrection = 0;
         maxDifference = 20;
         correctionInterval = 0.5f;
     }
@@ -327,8 +329,8 @@ public class ZombieController : MonoBehaviour, IHitReceiver
         string anim = chaseAnims[UnityEngine.Random.Range(0, chaseAnims.Length)];
         GetComponent<Animator>().Play(anim, -1, UnityEngine.Random.Range(0, 0.9f));
         currentState = States.Chase;
-        // Only these clips set headingCorrection; other clips keep the value left by an earlier
-        // state.
+        // Only these clips set headingCorrection; other chase clips keep the value left by an
+        // earlier state.
         if (anim == "Zombie_Chase_4_Full_Loop") {
             headingCorrection = -19;
         }
@@ -419,6 +421,8 @@ public class ZombieController : MonoBehaviour, IHitReceiver
     public void Hit() // API <- MainThread | IHitReceiver <- CameraController
     {
         currentState = States.Dead;
+        // A dead zombie no longer turns.
+        correction = 0;
         Debug.Log("Zombie.Hit()");
         anim.Play("Zombie_Death_Back_Mid_1");
         bloodSound();

@@ -66,6 +66,26 @@ public class AudioTests
         Assert.Equal(order, string.Concat(Enumerable.Range(0, 6).Select(i => { Engine.Run(i == 0 ? 0.5f : 1); return Source(1).clip.name; })));
     }
 
+    [Fact]
+    public void ANewSequenceAPauseOrAStopStartsNoOtherTrackAndResumeGoesOn()
+    {
+        AudioPlayer player = Player();
+        player.PlayMusicSequence(new[] { "A", "B" }, null, false);
+        Engine.Run(0.5f);
+        player.PlayMusicSequence(new[] { "C", "B", "A" }, null, false);
+        Engine.Run(0.7f);
+        Assert.Equal(("C", true), (Source(1).clip.name, Source(1).isPlaying));
+        player.StopMusic(0, true);
+        Engine.Run(1);
+        Assert.Equal(("C", false), (Source(1).clip.name, Source(1).isPlaying));
+        player.ResumeMusic(0);
+        Engine.Run(0.5f);
+        Assert.Equal(("B", true), (Source(1).clip.name, Source(1).isPlaying));
+        player.StopMusic(1, false);
+        Engine.Run(1.5f);
+        Assert.False(Source(1).isPlaying);
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]

@@ -47,6 +47,9 @@ public class EquipmentTests
         Assert.Equal((50f, 40f), (game.EnergyPercent, game.HealthPercent));
         Click("Done");
         Assert.Equal("Equipment", World.Screen);
+        Assert.Equal((50f, 70f), (game.EnergyPercent, game.HealthPercent));
+        Click("FirstAid");
+        Assert.Equal(40f, game.HealthPercent);
     }
 
     [Fact]

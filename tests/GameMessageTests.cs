@@ -73,6 +73,14 @@ public class GameMessageTests
         Assert.True(World.IsOpen("OutOfEnergy"));
         Engine.Run(0.5f);
         Assert.Equal(("Yes;timeout", false), (closed, m.IsMessageActive()));
+        game.GameMessage("OutOfEnergy", false, null, 1f);
+        Engine.Run(0.2f);
+        m.CloseGameMessage();
+        Engine.Run(0.4f);
+        Assert.False(m.CloseButton.activeSelf);
+        game.GameMessage("CivilianDied", true, null, 0f);
+        Engine.Run(1);
+        Assert.True(World.IsOpen("CivilianDied"));
     }
 
     [Fact]

@@ -201,6 +201,8 @@ public class MissionManagerTests
         Assert.InRange(picks.Count(c => c == "M"), 900, 1100);
         Assert.InRange(picks.Count(c => c == "MF"), 500, 700);
         Assert.InRange(picks.Count(c => c == "MMF"), 300, 500);
+        mm.loadedMission = JsonUtility.FromJson<MissionDTO>("{\"RandomFightRiskPer100m\":100}");
+        Assert.True(mm.IsFightUp(1000));
     }
 
     [Fact]

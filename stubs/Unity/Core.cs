@@ -175,6 +175,8 @@ public class Behaviour : Component {
 public class MonoBehaviour : Behaviour {
     public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartRoutine(this, routine);
     public void Invoke(string methodName, float time) => Engine.timers.Add(new Engine.Timer { owner = this, method = methodName, due = Engine.now + time });
+    public void CancelInvoke() => Engine.timers.RemoveAll(t => t.owner == this);
+    public void CancelInvoke(string methodName) => Engine.timers.RemoveAll(t => t.owner == this && t.method == methodName);
 }
 
 public class YieldInstruction { }

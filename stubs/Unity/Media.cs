@@ -33,6 +33,8 @@ public class AudioSource : Behaviour {
         if (paused && playing) start = Engine.now - pausedAt; else start = Engine.now;
         playing = true; paused = false;
     }
+    /// <summary>Seconds of the clip played so far.</summary>
+    public float time => (float)(!playing ? 0 : paused ? pausedAt : Engine.now - start);
     public void Stop() { playing = paused = false; oneShotEnd = 0; }
     public void Pause() { if (ClipPlaying) { pausedAt = Engine.now - start; paused = true; } }
     public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1);
