@@ -388,7 +388,7 @@ public class MissionManager
 
 		UnityEngine.Debug.Log(requestBuilder.ToString());
 
-		requestBuilder.Append("&key=").Append("YOUR_GOOGLE_API_KEY");
+		requestBuilder.Append("&key=").Append(GlobalSettings.GOOGLE_API_KEY);
 
 		Func<string, bool> callback = (string json) =>
 		{
@@ -809,7 +809,7 @@ public class MissionManager
 		int visibilityRange = 1000000; // Inaccessible if nothing set by designer
 				
 		if(item.Visibility == "InteractionRange")
-			visibilityRange = (int)(item.InteractionRange) + this.addVisibilityRange;
+			visibilityRange = item.InteractionRange + this.addVisibilityRange;
 		
 		if(item.Visibility == "GlobalItemVisibilityRange")
 			visibilityRange = loadedMission.GlobalItemVisibilityRange + this.addVisibilityRange;
@@ -871,7 +871,7 @@ public class MissionManager
 
 		for(int i = 0; i < this.loadedMission.RandomFights.Length; i++)
 		{
-			checksum += rf[i].Pct * 1;
+			checksum += rf[i].Pct;
 
 			if(roll < checksum)
 			{				

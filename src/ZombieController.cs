@@ -186,14 +186,14 @@ public class ZombieController : MonoBehaviour, IHitReceiver
                 if (!missFirst && distance < attackRange)
                 {
                     GotoAttack();
-                    GameObject als = GameObject.Find("ItemHolder");
-                    if (als == null)
+                    GameObject itemHolder = GameObject.Find("ItemHolder");
+                    if (itemHolder == null)
                     {
                         Debug.Log("itemHolder==null");
                     }
                     else
                     {
-                        Debug.Log("ItemHolder pos=" + als.transform.position + " heading=" + als.transform.rotation.eulerAngles.y);
+                        Debug.Log("ItemHolder pos=" + itemHolder.transform.position + " heading=" + itemHolder.transform.rotation.eulerAngles.y);
                     }                    
                     GameObject mainCamera = GameObject.Find("Main Camera");
                     if (mainCamera == null)
